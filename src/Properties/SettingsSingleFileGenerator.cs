@@ -19,6 +19,7 @@ namespace DVDPFauxAPI.Properties {
         
         [global::System.Configuration.UserScopedSettingAttribute()]
         [global::System.Diagnostics.DebuggerNonUserCodeAttribute()]
+        [global::System.Configuration.SettingsSerializeAs(global::System.Configuration.SettingsSerializeAs.Binary)]
         public global::System.Collections.SortedList plugins {
             get {
                 return ((global::System.Collections.SortedList)(this["plugins"]));
