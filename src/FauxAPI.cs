@@ -76,13 +76,10 @@ namespace DVDPFauxAPI
             VersionMinor = GetVersionMinor();
             Version = GetVersionMajor().ToString() + "." + GetVersionMinor().ToString();
 
-            // GetFiles sits outside the try, so a missing Subplugins folder throws straight back
-            // to the host instead of raising a notification.
-            string SubPluginPath = Path.GetDirectoryName(Application.ExecutablePath) + @"\Subplugins\";
-            string[] files = System.IO.Directory.GetFiles(SubPluginPath, "*.dll");
-
             try
             {
+                string SubPluginPath = Path.GetDirectoryName(Application.ExecutablePath) + @"\Subplugins\";
+                string[] files = System.IO.Directory.GetFiles(SubPluginPath, "*.dll");
 
                 // A plugins setting that has never been saved comes back null, and the scan below
                 // needs a list to add to.
@@ -177,8 +174,8 @@ namespace DVDPFauxAPI
         }
 
         /// <summary>
-        /// Mirrors the Load pass but calls UnLoadSub with two arguments. The SubPlugin passed in is
-        /// blank, without the GUID or path.
+        /// Mirrors the Load pass but calls UnLoadSub with two arguments: the registration's GUID and
+        /// path, and an exception slot.
         /// </summary>
         public void Unload()
         {
@@ -199,6 +196,8 @@ namespace DVDPFauxAPI
                             ParameterInfo[] subpluginparams = subpluginmethod.GetParameters();
                             Object subpluginInstance = Activator.CreateInstance(subpluginclass);
                             SubPlugin subplugininfo = new SubPlugin();
+                            subplugininfo.myguid = g;
+                            subplugininfo.DLLpath = SubPluginFile;
                             Exception lastexcep = new Exception();
                             object[] subpluginmethodparams = { subplugininfo, lastexcep };
                             subpluginmethod.Invoke(subpluginInstance, subpluginmethodparams);
@@ -320,15 +319,16 @@ namespace DVDPFauxAPI
             unregexcep = null;
             try
             {
-                // The keys are read from this instance's config, but the removal and save go to
-                // Settings.Default. Those are separate settings objects.
+                // The removal goes to this instance's config, the settings that Load, HandleEvent
+                // and Unload read; the loop stops there, as its list has just changed.
                 foreach (Guid g in config.plugins.Keys)
                 {
                     if (subplugin.myguid == g)
                     {
-                        Properties.Settings.Default.plugins.Remove(g);
-                        Properties.Settings.Default.Save();
+                        config.plugins.Remove(g);
+                        config.Save();
                         DVDProfilerAPI.ShowNotification(subplugin.myname, "SubPlugin Removed");
+                        break;
                     }
                 }
 

@@ -68,6 +68,15 @@ namespace DVDPFauxAPI.Tests
         }
 
         [Fact]
+        public void LoadWithoutSubpluginsFolderNotifiesInsteadOfThrowing()
+        {
+            Directory.Delete(Subplugins, true);
+            RecordingAPI api = new RecordingAPI();
+            Loaded(api);
+            Assert.Contains(api.Notes, n => n.StartsWith("Error during DVDPFauxAPI Loading.|"));
+        }
+
+        [Fact]
         public void HandleEventLooksUpTheDVDAndForwardsTheEvent()
         {
             RecordingAPI api = new RecordingAPI();
@@ -82,6 +91,30 @@ namespace DVDPFauxAPI.Tests
             faux.HandleEvent(400, "999");
             Assert.Null(FauxAPI.dVDInfo);
             Assert.Contains("SampleSubPlugin event|400 [999] ", api.Notes);
+        }
+
+        [Fact]
+        public void UnloadHandsTheSubpluginItsRegistration()
+        {
+            RecordingAPI api = new RecordingAPI();
+            Loaded(api).Unload();
+            Assert.Contains(api.Notes, n => n.StartsWith("SampleSubPlugin unloaded|" + SampleGuid) && n.EndsWith("SampleSubPlugin.dll"));
+        }
+
+        [Fact]
+        public void UnRegisterSubStopsEventsAndUnloadReachingTheSubplugin()
+        {
+            RecordingAPI api = new RecordingAPI();
+            FauxAPI faux = Loaded(api);
+            Exception unregexcep;
+            faux.UnRegisterSub(new FauxAPI.SubPlugin { myguid = new Guid(SampleGuid), myname = "Sample" }, out unregexcep);
+            Assert.Null(unregexcep);
+            Assert.Contains("SubPlugin Removed|Sample", api.Notes);
+
+            api.Notes.Clear();
+            faux.HandleEvent(400, "999");
+            faux.Unload();
+            Assert.DoesNotContain(api.Notes, n => n.StartsWith("SampleSubPlugin"));
         }
 
         [Fact]
