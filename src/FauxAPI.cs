@@ -151,8 +151,8 @@ namespace DVDPFauxAPI
 
                 var broadcasterff = XDclient.Broadcasters.GetBroadcasterForMode(XDTransportMode.HighPerformanceUI);
                 var listenerff = XDclient.Listeners.GetListenerForMode(XDTransportMode.HighPerformanceUI);
-                // The handler is only attached to listenerff. No channel is registered on the
-                // listener in this method.
+                // The handler is only attached to listenerff, which listens on the commands channel.
+                listenerff.RegisterChannel("commands");
                 listenerff.MessageReceived += (o, e) =>
                 {
                     if (e.DataGram.Channel == "commands")

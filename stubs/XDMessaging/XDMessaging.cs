@@ -31,6 +31,8 @@ namespace XDMessaging
 
     public class XDListener
     {
+        public void RegisterChannel(string channelName) { }
+
 #pragma warning disable CS0067
         public event EventHandler<XDMessageEventArgs> MessageReceived;
 #pragma warning restore CS0067
