@@ -91,28 +91,35 @@ namespace DVDPFauxAPI
 
                 foreach (var file in files)
                 {
-                    SubPlugin t = new SubPlugin();
-                    Exception lastexcep = new Exception();
-                    // LoadFrom runs for every DLL on every start, including ones already
-                    // registered, so a DLL that cannot load or reflect aborts the rest of Load.
-                    Assembly SubPluginAssembly = Assembly.LoadFrom(file);
-                    Type[] tlist = SubPluginAssembly.GetTypes();
-                    foreach (Type tl in tlist)
+                    try
                     {
-                        // Only a type named exactly "SubPlugin" registers a file. The loading pass
-                        // below matches any exported type whose name merely contains "SubPlugin".
-                        if (tl.Name == "SubPlugin")
+                        SubPlugin t = new SubPlugin();
+                        Exception lastexcep = new Exception();
+                        // LoadFrom runs for every DLL on every start, including ones already
+                        // registered; a DLL that cannot load or reflect is reported and skipped.
+                        Assembly SubPluginAssembly = Assembly.LoadFrom(file);
+                        Type[] tlist = SubPluginAssembly.GetTypes();
+                        foreach (Type tl in tlist)
                         {
-                            Guid SubPluginExistingGUID = tl.GUID;
-                            // The key is the type GUID, so a DLL whose GUID is already stored
-                            // keeps its first recorded path even if it has moved.
-                            if (!config.plugins.ContainsKey(SubPluginExistingGUID))
+                            // Only a type named exactly "SubPlugin" registers a file, and the passes
+                            // below call the exported type of that name.
+                            if (tl.Name == "SubPlugin")
                             {
-                                config.plugins.Add(SubPluginExistingGUID, file);
-                                DVDProfilerAPI.ShowNotification(SubPluginAssembly.FullName, "New subplugin found.");
-                                config.Save();
+                                Guid SubPluginExistingGUID = tl.GUID;
+                                // The key is the type GUID, so a DLL whose GUID is already stored
+                                // keeps its first recorded path even if it has moved.
+                                if (!config.plugins.ContainsKey(SubPluginExistingGUID))
+                                {
+                                    config.plugins.Add(SubPluginExistingGUID, file);
+                                    DVDProfilerAPI.ShowNotification(SubPluginAssembly.FullName, "New subplugin found.");
+                                    config.Save();
+                                }
                             }
                         }
+                    }
+                    catch (Exception e)
+                    {
+                        DVDProfilerAPI.ShowNotification(e.Message, "Error during DVDPFauxAPI Loading.");
                     }
 
                 }
@@ -121,30 +128,37 @@ namespace DVDPFauxAPI
                 // instance, so no subplugin object survives between Load, Unload and events.
                 foreach (Guid g in config.plugins.Keys)
                 {
-                    string SubPluginFile = config.plugins[g] as string;
-                    if (SubPluginFile != null)
+                    try
                     {
-                        Assembly SubPluginAssembly = Assembly.LoadFile(SubPluginFile);
-                        // ElementAt(0) throws when no exported type matches, which ends the loop
-                        // and skips every later subplugin.
-                        Type subpluginclass = SubPluginAssembly.ExportedTypes.Where(x => x.Name.Contains("SubPlugin")).ElementAt(0);
-                        MethodInfo subpluginmethod = subpluginclass.GetMethod("LoadSub");
-                        if (subpluginmethod != null)
+                        string SubPluginFile = config.plugins[g] as string;
+                        if (SubPluginFile != null)
                         {
-                            ParameterInfo[] subpluginparams = subpluginmethod.GetParameters();
-                            Object subpluginInstance = Activator.CreateInstance(subpluginclass);
-                            SubPlugin subplugininfo = new SubPlugin();
-                            subplugininfo.myguid = g;
-                            subplugininfo.DLLpath = SubPluginFile;
-                            Exception lastexcep = new Exception();
-                            // The host API, the registration info and an exception slot are passed
-                            // in that order, so LoadSub must take exactly these three parameters
-                            // or Invoke throws.
-                            object[] subpluginmethodparams = { DVDProfilerAPI, subplugininfo, lastexcep };
-                            subpluginmethod.Invoke(subpluginInstance, subpluginmethodparams);
-                            DVDProfilerAPI.ShowNotification(SubPluginAssembly.FullName, "Subplugin loaded.");
-                        }
+                            Assembly SubPluginAssembly = Assembly.LoadFile(SubPluginFile);
+                            // ElementAt(0) throws when no exported type matches; the catch reports it
+                            // and the loop goes on to the next subplugin.
+                            Type subpluginclass = SubPluginAssembly.ExportedTypes.Where(x => x.Name == "SubPlugin").ElementAt(0);
+                            MethodInfo subpluginmethod = subpluginclass.GetMethod("LoadSub");
+                            if (subpluginmethod != null)
+                            {
+                                ParameterInfo[] subpluginparams = subpluginmethod.GetParameters();
+                                Object subpluginInstance = Activator.CreateInstance(subpluginclass);
+                                SubPlugin subplugininfo = new SubPlugin();
+                                subplugininfo.myguid = g;
+                                subplugininfo.DLLpath = SubPluginFile;
+                                Exception lastexcep = new Exception();
+                                // The host API, the registration info and an exception slot are passed
+                                // in that order, so LoadSub must take exactly these three parameters
+                                // or Invoke throws.
+                                object[] subpluginmethodparams = { DVDProfilerAPI, subplugininfo, lastexcep };
+                                subpluginmethod.Invoke(subpluginInstance, subpluginmethodparams);
+                                DVDProfilerAPI.ShowNotification(SubPluginAssembly.FullName, "Subplugin loaded.");
+                            }
 
+                        }
+                    }
+                    catch (Exception e)
+                    {
+                        DVDProfilerAPI.ShowNotification(e.Message, "Error during DVDPFauxAPI Loading.");
                     }
                 }
                 
@@ -185,24 +199,31 @@ namespace DVDPFauxAPI
                 // reports it.
                 foreach (Guid g in config.plugins.Keys)
                 {
-                    string SubPluginFile = config.plugins[g] as string;
-                    if (SubPluginFile != null)
+                    try
                     {
-                        Assembly SubPluginAssembly = Assembly.LoadFile(SubPluginFile);
-                        Type subpluginclass = SubPluginAssembly.ExportedTypes.Where(x => x.Name.Contains("SubPlugin")).ElementAt(0);
-                        MethodInfo subpluginmethod = subpluginclass.GetMethod("UnLoadSub");
-                        if (subpluginmethod != null)
+                        string SubPluginFile = config.plugins[g] as string;
+                        if (SubPluginFile != null)
                         {
-                            ParameterInfo[] subpluginparams = subpluginmethod.GetParameters();
-                            Object subpluginInstance = Activator.CreateInstance(subpluginclass);
-                            SubPlugin subplugininfo = new SubPlugin();
-                            subplugininfo.myguid = g;
-                            subplugininfo.DLLpath = SubPluginFile;
-                            Exception lastexcep = new Exception();
-                            object[] subpluginmethodparams = { subplugininfo, lastexcep };
-                            subpluginmethod.Invoke(subpluginInstance, subpluginmethodparams);
-                        }
+                            Assembly SubPluginAssembly = Assembly.LoadFile(SubPluginFile);
+                            Type subpluginclass = SubPluginAssembly.ExportedTypes.Where(x => x.Name == "SubPlugin").ElementAt(0);
+                            MethodInfo subpluginmethod = subpluginclass.GetMethod("UnLoadSub");
+                            if (subpluginmethod != null)
+                            {
+                                ParameterInfo[] subpluginparams = subpluginmethod.GetParameters();
+                                Object subpluginInstance = Activator.CreateInstance(subpluginclass);
+                                SubPlugin subplugininfo = new SubPlugin();
+                                subplugininfo.myguid = g;
+                                subplugininfo.DLLpath = SubPluginFile;
+                                Exception lastexcep = new Exception();
+                                object[] subpluginmethodparams = { subplugininfo, lastexcep };
+                                subpluginmethod.Invoke(subpluginInstance, subpluginmethodparams);
+                            }
 
+                        }
+                    }
+                    catch (Exception e)
+                    {
+                        DVDProfilerAPI.ShowNotification(e.Message, "Error during DVDPFauxAPI UnLoading.");
                     }
                 }
 
@@ -289,25 +310,32 @@ namespace DVDPFauxAPI
             // forward the event to the subplugins
             foreach (Guid g in config.plugins.Keys)
             {
-                string SubPluginFile = config.plugins[g] as string;
-                if (SubPluginFile != null)
+                try
                 {
-                    Assembly SubPluginAssembly = Assembly.LoadFile(SubPluginFile);
-                    Type subpluginclass = SubPluginAssembly.ExportedTypes.Where(x => x.Name.Contains("SubPlugin")).ElementAt(0);
-                    MethodInfo subpluginmethod = subpluginclass.GetMethod("HandleEvent");
-                    if (subpluginmethod != null)
+                    string SubPluginFile = config.plugins[g] as string;
+                    if (SubPluginFile != null)
                     {
-                        ParameterInfo[] subpluginparams = subpluginmethod.GetParameters();
-                        Object subpluginInstance = Activator.CreateInstance(subpluginclass);
-                        SubPlugin subplugininfo = new SubPlugin();
+                        Assembly SubPluginAssembly = Assembly.LoadFile(SubPluginFile);
+                        Type subpluginclass = SubPluginAssembly.ExportedTypes.Where(x => x.Name == "SubPlugin").ElementAt(0);
+                        MethodInfo subpluginmethod = subpluginclass.GetMethod("HandleEvent");
+                        if (subpluginmethod != null)
+                        {
+                            ParameterInfo[] subpluginparams = subpluginmethod.GetParameters();
+                            Object subpluginInstance = Activator.CreateInstance(subpluginclass);
+                            SubPlugin subplugininfo = new SubPlugin();
 
-                        Exception lastexcep = new Exception();
-                        // Event data is forwarded as a string, with null becoming "", so a
-                        // subplugin's HandleEvent must take (int, string).
-                        object[] subpluginmethodparams = { EventType, EventData?.ToString() ?? "" };
-                                            subpluginmethod.Invoke(subpluginInstance, subpluginmethodparams);
+                            Exception lastexcep = new Exception();
+                            // Event data is forwarded as a string, with null becoming "", so a
+                            // subplugin's HandleEvent must take (int, string).
+                            object[] subpluginmethodparams = { EventType, EventData?.ToString() ?? "" };
+                                                subpluginmethod.Invoke(subpluginInstance, subpluginmethodparams);
+                        }
+
                     }
-
+                }
+                catch (Exception e)
+                {
+                    DVDProfilerAPI.ShowNotification(e.Message, "Error during DVDPFauxAPI event handling.");
                 }
             }
 

@@ -1,7 +1,9 @@
 using DVDPFauxAPI;
 using Invelos.DVDProfilerPlugin;
 using Invelos.DVDProfilerPlugin.CategoryRegistrar;
+using Microsoft.CSharp;
 using System;
+using System.CodeDom.Compiler;
 using System.Collections.Generic;
 using System.IO;
 using Xunit;
@@ -34,7 +36,20 @@ namespace DVDPFauxAPI.Tests
             public void DVDByProfileID(out IDVDInfo DVD, string ProfileID) { DVDs.TryGetValue(ProfileID, out DVD); }
         }
 
-        // Each test starts from no saved settings, with the sample in the Subplugins folder.
+        // Registered ahead of the sample (its GUID sorts first), with a decoy type before its
+        // SubPlugin class, and failing in every call.
+        const string FaultySource = @"using System;
+public class SubPluginBase { }
+[System.Runtime.InteropServices.Guid(""00000000-0000-0000-0000-000000000001"")]
+public class SubPlugin : SubPluginBase
+{
+    public void LoadSub(Invelos.DVDProfilerPlugin.IDVDProfilerAPI api, DVDPFauxAPI.FauxAPI.SubPlugin info, Exception e) { api.ShowNotification("""", ""Faulty loaded""); throw new Exception(); }
+    public void HandleEvent(int EventType, string EventData) { throw new Exception(); }
+    public void UnLoadSub(DVDPFauxAPI.FauxAPI.SubPlugin info, Exception e) { throw new Exception(); }
+}";
+
+        // Each test starts from no saved settings, with the sample, the faulty subplugin and a DLL
+        // that is no assembly in the Subplugins folder.
         public FauxAPITests()
         {
             string settings = Path.Combine(Environment.GetFolderPath(Environment.SpecialFolder.LocalApplicationData), "DVDPFauxAPI.Tests");
@@ -44,6 +59,11 @@ namespace DVDPFauxAPI.Tests
             string sample = Path.Combine(Subplugins, "SampleSubPlugin.dll");
             if (!File.Exists(sample))
                 File.Copy(Path.Combine(AppDomain.CurrentDomain.BaseDirectory, "SampleSubPlugin.dll"), sample);
+            string faulty = Path.Combine(Subplugins, "FaultySubPlugin.dll");
+            string[] references = { "DVDPFauxAPI.dll", "Invelos.DVDProfilerPlugin.dll" };
+            if (!File.Exists(faulty))
+                Assert.False(new CSharpCodeProvider().CompileAssemblyFromSource(new CompilerParameters(Array.ConvertAll(references, r => Path.Combine(AppDomain.CurrentDomain.BaseDirectory, r)), faulty), FaultySource).Errors.HasErrors);
+            File.WriteAllText(Path.Combine(Subplugins, "NotAnAssembly.dll"), "");
         }
 
         static FauxAPI Loaded(RecordingAPI api)
@@ -60,6 +80,7 @@ namespace DVDPFauxAPI.Tests
             Loaded(first);
             Assert.Contains(first.Notes, n => n.StartsWith("New subplugin found.|SampleSubPlugin,"));
             Assert.Contains(first.Notes, n => n.StartsWith("SampleSubPlugin loaded|" + SampleGuid) && n.EndsWith("SampleSubPlugin.dll"));
+            Assert.Contains("Faulty loaded|", first.Notes);
 
             RecordingAPI second = new RecordingAPI();
             Loaded(second);
