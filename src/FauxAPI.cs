@@ -93,8 +93,6 @@ namespace DVDPFauxAPI
                 {
                     try
                     {
-                        SubPlugin t = new SubPlugin();
-                        Exception lastexcep = new Exception();
                         // LoadFrom runs for every DLL on every start, including ones already
                         // registered; a DLL that cannot load or reflect is reported and skipped.
                         Assembly SubPluginAssembly = Assembly.LoadFrom(file);
@@ -140,7 +138,6 @@ namespace DVDPFauxAPI
                             MethodInfo subpluginmethod = subpluginclass.GetMethod("LoadSub");
                             if (subpluginmethod != null)
                             {
-                                ParameterInfo[] subpluginparams = subpluginmethod.GetParameters();
                                 Object subpluginInstance = Activator.CreateInstance(subpluginclass);
                                 SubPlugin subplugininfo = new SubPlugin();
                                 subplugininfo.myguid = g;
@@ -209,7 +206,6 @@ namespace DVDPFauxAPI
                             MethodInfo subpluginmethod = subpluginclass.GetMethod("UnLoadSub");
                             if (subpluginmethod != null)
                             {
-                                ParameterInfo[] subpluginparams = subpluginmethod.GetParameters();
                                 Object subpluginInstance = Activator.CreateInstance(subpluginclass);
                                 SubPlugin subplugininfo = new SubPlugin();
                                 subplugininfo.myguid = g;
@@ -320,11 +316,7 @@ namespace DVDPFauxAPI
                         MethodInfo subpluginmethod = subpluginclass.GetMethod("HandleEvent");
                         if (subpluginmethod != null)
                         {
-                            ParameterInfo[] subpluginparams = subpluginmethod.GetParameters();
                             Object subpluginInstance = Activator.CreateInstance(subpluginclass);
-                            SubPlugin subplugininfo = new SubPlugin();
-
-                            Exception lastexcep = new Exception();
                             // Event data is forwarded as a string, with null becoming "", so a
                             // subplugin's HandleEvent must take (int, string).
                             object[] subpluginmethodparams = { EventType, EventData?.ToString() ?? "" };
