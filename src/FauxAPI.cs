@@ -160,11 +160,11 @@ namespace DVDPFauxAPI
                 }
                 
 
-                var broadcasterff = XDclient.Broadcasters.GetBroadcasterForMode(XDTransportMode.HighPerformanceUI);
-                var listenerff = XDclient.Listeners.GetListenerForMode(XDTransportMode.HighPerformanceUI);
-                // The handler is only attached to listenerff, which listens on the commands channel.
-                listenerff.RegisterChannel("commands");
-                listenerff.MessageReceived += (o, e) =>
+                var broadcaster = XDclient.Broadcasters.GetBroadcasterForMode(XDTransportMode.HighPerformanceUI);
+                var listener = XDclient.Listeners.GetListenerForMode(XDTransportMode.HighPerformanceUI);
+                // The handler is attached to the listener only, which listens on the commands channel.
+                listener.RegisterChannel("commands");
+                listener.MessageReceived += (o, e) =>
                 {
                     if (e.DataGram.Channel == "commands")
                     {
@@ -369,18 +369,18 @@ namespace DVDPFauxAPI
             // Registers the class GUID under a component category so that the host can find this
             // add-on through COM. UnregisterServer has to use the same pair of GUIDs.
             ICatRegister stdCompCat = new StdComponentCategoriesMgr();
-            Guid CatIDComm = new Guid("C657187F-453A-4339-A869-1AF452BA5AB8");
-            Guid CatDesc = new Guid("833F4274-5632-41DB-8FC5-BF3041CEA3F1");
-            stdCompCat.RegisterClassImplCategories(ref CatIDComm, 1, new Guid[1] { CatDesc });
+            Guid ClassID = new Guid("C657187F-453A-4339-A869-1AF452BA5AB8");
+            Guid CategoryID = new Guid("833F4274-5632-41DB-8FC5-BF3041CEA3F1");
+            stdCompCat.RegisterClassImplCategories(ref ClassID, 1, new Guid[1] { CategoryID });
         }
 
         [ComUnregisterFunction]
         public static void UnregisterServer(Type t)
         {
             ICatRegister stdCompCat = new StdComponentCategoriesMgr();
-            Guid CatIDComm = new Guid("C657187F-453A-4339-A869-1AF452BA5AB8");
-            Guid CatDesc = new Guid("833F4274-5632-41DB-8FC5-BF3041CEA3F1");
-            stdCompCat.UnRegisterClassImplCategories(ref CatIDComm, 1, new Guid[1] { CatDesc });
+            Guid ClassID = new Guid("C657187F-453A-4339-A869-1AF452BA5AB8");
+            Guid CategoryID = new Guid("833F4274-5632-41DB-8FC5-BF3041CEA3F1");
+            stdCompCat.UnRegisterClassImplCategories(ref ClassID, 1, new Guid[1] { CategoryID });
         }
     }
 }
