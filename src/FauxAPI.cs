@@ -320,7 +320,7 @@ namespace DVDPFauxAPI
                             // Event data is forwarded as a string, with null becoming "", so a
                             // subplugin's HandleEvent must take (int, string).
                             object[] subpluginmethodparams = { EventType, EventData?.ToString() ?? "" };
-                                                subpluginmethod.Invoke(subpluginInstance, subpluginmethodparams);
+                            subpluginmethod.Invoke(subpluginInstance, subpluginmethodparams);
                         }
 
                     }
